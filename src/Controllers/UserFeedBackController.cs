@@ -133,7 +133,7 @@ namespace S_ERP.PortalModules.UserFeedBack.Controllers
         public async Task SendEmailAfterCreateFeedBack(Guid appId, FeedbackEntity feedbackEntity, FileEntity fileEntity)
         {
             var subject = $"THÔNG BÁO XỬ LÝ LIÊN HỆ TỚI HIỆP HỘI";
-            string templateHtml = File.ReadAllText(Path.Combine(_webHostEnvironment.WebRootPath, "feedback-notification-email.html"), System.Text.Encoding.UTF8);
+            string templateHtml = System.IO.File.ReadAllText(Path.Combine(_webHostEnvironment.WebRootPath, "feedback-notification-email.html"), System.Text.Encoding.UTF8);
 
             var attachments = string.Empty;
             if (fileEntity != null)
@@ -148,7 +148,7 @@ namespace S_ERP.PortalModules.UserFeedBack.Controllers
                </tr>";
             }
 
-            var name = feedbackEntity?.FeedbackName ?? string.Empty;
+            var name = feedbackEntity?.UserFullname ?? string.Empty;
             var phone = feedbackEntity?.MetadataContentObjs?.FirstOrDefault(x=> x.FieldName == "PhoneNumber")?.FieldValues?.ToString() ?? string.Empty;
             var email = feedbackEntity?.MetadataContentObjs?.FirstOrDefault(x => x.FieldName == "Email")?.FieldValues?.ToString() ?? string.Empty;
             var message = feedbackEntity?.Content ?? string.Empty;
