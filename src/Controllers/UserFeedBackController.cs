@@ -116,7 +116,7 @@ namespace S_ERP.PortalModules.UserFeedBack.Controllers
 
                 result = "Cảm ơn bạn đã gửi phản hồi cho chúng tôi!";
 
-                BackgroundJob.Enqueue(() => SendEmailAfterCreateFeedBack(appId, res, model.Attachment != null ? fileEntity : null));
+                BackgroundJob.Enqueue(() => SendEmailAfterCreateFeedBack(appId, res, model.Attachment != null && model.Attachment.Length > 0L ? fileEntity : null));
             }
             catch (Exception ex)
             {
