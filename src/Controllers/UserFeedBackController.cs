@@ -132,7 +132,7 @@ namespace S_ERP.PortalModules.UserFeedBack.Controllers
 
         public async Task SendEmailAfterCreateFeedBack(Guid appId, FeedbackEntity feedbackEntity, FileEntity fileEntity)
         {
-            var subject = $"THÔNG BÁO XỬ LÝ LIÊN HỆ TỚI HIỆP HỘI";
+            var subject = "THÔNG BÁO XỬ LÝ LIÊN HỆ TỚI HIỆP HỘI";
             string templateHtml = System.IO.File.ReadAllText(Path.Combine(_webHostEnvironment.WebRootPath, "feedback-notification-email.html"), System.Text.Encoding.UTF8);
 
             var attachments = string.Empty;
