@@ -87,7 +87,7 @@ namespace S_ERP.PortalModules.UserFeedBack.Controllers
                             }
                         }
                 };
-                FileEntity fileEntity = new FileEntity();
+                FileEntity fileEntity = null;
                 if (model.Attachment != null && model.Attachment.Length > 0L)
                 {
                     fileEntity = model.Attachment.ConvertIFormFileToFileEntity(appId, actor);
@@ -116,7 +116,7 @@ namespace S_ERP.PortalModules.UserFeedBack.Controllers
 
                 result = "Cảm ơn bạn đã gửi phản hồi cho chúng tôi!";
 
-                BackgroundJob.Enqueue(() => SendEmailAfterCreateFeedBack(appId, res, model.Attachment != null && model.Attachment.Length > 0L ? fileEntity : null));
+                BackgroundJob.Enqueue(() => SendEmailAfterCreateFeedBack(appId, res, fileEntity));
             }
             catch (Exception ex)
             {
